@@ -377,7 +377,7 @@ namespace Renvaren.IO
 			{
 				path = path.Remove(path.Length - 1, 1);
 			}
-			path = System.IO.Path.GetDirectoryName(path);
+			path = System.IO.Path.GetDirectoryName(path)?.Replace('/', '\\');
 			if ( path == null || path == "" || ! path.EndsWith("\\") )
 			{
 				path += "\\";
@@ -1061,16 +1061,18 @@ namespace Renvaren.IO
 		/// <summary>
 		/// The resolved path must stay under destPath. A trailing backslash is added to both sides
 		/// so that "C:\out" does not accept "C:\outside\x". Case is ignored, as with Windows paths.
+		/// Mono's GetFullPath and CreateDirectory keep a '\' as part of a name, so the paths are
+		/// compared with '\' only and returned with the system's separator.
 		/// </summary>
 		private string _GetExtractPath(string destPath, string entryPath)
 		{
 			string path = destPath + "\\" + entryPath;
-			string root = System.IO.Path.GetFullPath(destPath + "\\");
+			string root = System.IO.Path.GetFullPath((destPath + "\\").Replace('\\', '/')).Replace('/', '\\');
 			if ( ! root.EndsWith("\\") )
 			{
 				root += "\\";
 			}
-			string full = System.IO.Path.GetFullPath(path);
+			string full = System.IO.Path.GetFullPath(path.Replace('\\', '/')).Replace('/', '\\');
 			if ( ! full.EndsWith("\\") )
 			{
 				full += "\\";
@@ -1079,7 +1081,7 @@ namespace Renvaren.IO
 			{
 				throw new ArgumentException("Invalid path: " + entryPath);
 			}
-			return path;
+			return path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 		}
 		/// <summary>
 		/// Extracts files and directories from current archive to specified directory using the specified password.
