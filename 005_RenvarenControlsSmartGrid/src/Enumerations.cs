@@ -19,17 +19,17 @@ namespace Renvaren.Controls.SmartGrid {
 		BottomRight		= 1 | (1 << 2),
 	}
 
-	internal enum ColorDefault {
-		BackColor			= 0,
-		AlternatingBackColor= 1,
-		SelectionBackColor	= 2,
-		HeaderBackColor		= 3,
-		ForeColor			= 4,
-		AlternatingForeColor= 5,
-		SelectionForeColor	= 6,
-		HeaderForeColor		= 7,
-		Background			= 8,
-		GridLineColor		= 9,
+	internal enum ColorElements {
+		CellBack			= 0,
+		CellBackAlt			= 1,
+		CellBackSelected	= 2,
+		CellBackHeader		= 3,
+		CellFore			= 4,
+		CellForeAlt			= 5,
+		CellForeSelected	= 6,
+		CellForeHeader		= 7,
+		Backgroud			= 8,
+		GridLines			= 9,
 		/// <summary>
 		/// Number of entries above, usable as an array length.
 		/// </summary>

@@ -1024,7 +1024,7 @@ namespace Renvaren.Controls.SmartGrid
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			if (m_drawState != DrawState.Empty)
+			if (m_drawState != DrawState.Valid)
 			{
 				// A false result from the redraw is the cue to read the next delayed chunk while
 				// the connector is still open. The connector is closed once the data is exhausted
@@ -1959,25 +1959,4 @@ namespace Renvaren.Controls.SmartGrid
 				ActivateCell(m_listManager.Position, m_activeColumnIndex);
 		}
 	}
-
-	public class CellEventArgs: EventArgs
-	{
-		Cell m_cell;
-		public CellEventArgs(Cell cell)
-		{
-			m_cell = cell;
-		}
-		public Cell Cell { get {return m_cell; } }
-	}
-
-	public delegate void CellClickHandler(object sender, CellEventArgs e);
-
-	public class CustomizeCellEventArgs: CellEventArgs
-	{
-		public CustomizeCellEventArgs(Cell cell): base(cell)
-		{
-		}
-	}
-	
-	public delegate void CustomizeCellHandler(object sender, CustomizeCellEventArgs e);
 }
