@@ -12,7 +12,7 @@ while [ -e /tmp/.X11-unix/X$display ] || [ -e /tmp/.X$display-lock ]; do display
 Xvfb :$display -screen 0 1280x1024x24 >/dev/null 2>&1 &
 xvfb=$!
 export DISPLAY=:$display
-sleep 1
+for i in $(seq 100); do xdotool getmouselocation >/dev/null 2>&1 && break; sleep 0.1; done
 (
 	pressed=" "
 	while sleep 0.2; do
@@ -26,7 +26,8 @@ sleep 1
 	done
 ) &
 presser=$!
-dotnet test Renvaren.slnx
+# A message box that nobody presses would block the run, so it is bounded.
+timeout 1800 dotnet test Renvaren.slnx
 status=$?
 kill $presser $xvfb
 rm -rf "$MONO_REGISTRY_PATH"

@@ -88,10 +88,6 @@ namespace Renvaren.IO
 		#endregion
 		#region Properties
 		/// <summary>
-		/// Gets the entry's name.
-		/// </summary>
-		public string Name {get{return m_Name;}}
-		/// <summary>
 		/// Gets the CRC-32 of the bytes read or written so far.
 		/// </summary>
 		public int Crc {get{return (int)~m_crc;}}
