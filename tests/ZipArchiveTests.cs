@@ -63,6 +63,8 @@ namespace Renvaren.Tests
 						Assert.Equal(File.ReadAllBytes(file), m.ToArray());
 					}
 				}
+				// An empty deflated entry still holds a final deflate block, as other readers need.
+				Assert.Equal(2, other.GetEntry("tree\\sub\\deep\\empty.txt").CompressedLength);
 				Assert.Equal(new[] { "tree", "tree\\sub", "tree\\sub\\deep" }, other.Entries.Select(e => e.FullName).Where(n => !n.Contains(".")).OrderBy(n => n));
 			}
 		}
