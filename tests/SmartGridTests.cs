@@ -71,9 +71,9 @@ namespace Renvaren.Tests
 			return bitmap;
 		}
 
-		static Color Pixel(Bitmap bitmap, int x, int y)
+		static int Pixel(Bitmap bitmap, int x, int y)
 		{
-			return Color.FromArgb(bitmap.GetPixel(x, y).ToArgb());
+			return bitmap.GetPixel(x, y).ToArgb();
 		}
 
 		/// <summary>Columns bound by position; row i holds i, "r" + i and i * 1.5.</summary>
@@ -112,14 +112,14 @@ namespace Renvaren.Tests
 			ShowForm();
 
 			Bitmap b = Paint();
-			Assert.Equal(Color.Black.ToArgb(), Pixel(b, 0, 0).ToArgb());
-			Assert.Equal(Color.Green.ToArgb(), Pixel(b, 80, 3).ToArgb());
-			Assert.Equal(Color.Green.ToArgb(), Pixel(b, 5, 30).ToArgb());
-			Assert.Equal(Color.White.ToArgb(), Pixel(b, 80, 30).ToArgb());
-			Assert.Equal(Color.Yellow.ToArgb(), Pixel(b, 80, 45).ToArgb());
-			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 50, 36).ToArgb());
-			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 87, 30).ToArgb());
-			Assert.Equal(Color.Blue.ToArgb(), Pixel(b, 280, 150).ToArgb());
+			Assert.Equal(Color.Black.ToArgb(), Pixel(b, 0, 0));
+			Assert.Equal(Color.Green.ToArgb(), Pixel(b, 80, 3));
+			Assert.Equal(Color.Green.ToArgb(), Pixel(b, 5, 30));
+			Assert.Equal(Color.White.ToArgb(), Pixel(b, 80, 30));
+			Assert.Equal(Color.Yellow.ToArgb(), Pixel(b, 80, 45));
+			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 50, 36));
+			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 87, 30));
+			Assert.Equal(Color.Blue.ToArgb(), Pixel(b, 280, 150));
 
 			Assert.Equal("r1", grid.Cells[1, 1].Text);
 			Assert.Equal("1.50$", grid.Cells[1, 2].Text);
@@ -234,13 +234,13 @@ namespace Renvaren.Tests
 			Assert.Equal("<002>", grid.Cells[2, 0].Text);
 
 			Bitmap b = Paint();
-			Assert.Equal(Color.Orange.ToArgb(), Pixel(b, 40, 3).ToArgb());
-			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 3, 30).ToArgb());
-			Assert.Equal(Color.Green.ToArgb(), Pixel(b, 3, 45).ToArgb());
-			Assert.Equal(Color.Blue.ToArgb(), Pixel(b, 3, 75).ToArgb());
-			Assert.Equal(Color.Yellow.ToArgb(), Pixel(b, 140, 45).ToArgb());
+			Assert.Equal(Color.Orange.ToArgb(), Pixel(b, 40, 3));
+			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 3, 30));
+			Assert.Equal(Color.Green.ToArgb(), Pixel(b, 3, 45));
+			Assert.Equal(Color.Blue.ToArgb(), Pixel(b, 3, 75));
+			Assert.Equal(Color.Yellow.ToArgb(), Pixel(b, 140, 45));
 			// Right-aligned text leaves the left half of the red cell plain.
-			int[] dark = Enumerable.Range(2, 72).Where(x => Pixel(b, x, 29).ToArgb() != Color.Red.ToArgb()).ToArray();
+			int[] dark = Enumerable.Range(2, 72).Where(x => Pixel(b, x, 29) != Color.Red.ToArgb()).ToArray();
 			Assert.NotEmpty(dark);
 			Assert.True(dark.Min() > 30);
 
@@ -311,7 +311,7 @@ namespace Renvaren.Tests
 			Assert.Same(image, grid.Cells[1, 1].Image);
 			Assert.Equal("r0", grid.Cells[0, 1].Text);
 			Assert.Equal("1.5", grid.Cells[1, 2].Text);
-			Assert.Equal(Color.Red.ToArgb(), Pixel(Paint(), 140, 45).ToArgb());
+			Assert.Equal(Color.Red.ToArgb(), Pixel(Paint(), 140, 45));
 		}
 
 		[Fact]
@@ -389,8 +389,8 @@ namespace Renvaren.Tests
 			ShowForm();
 
 			Bitmap b = Paint();
-			Assert.Equal(Color.Blue.ToArgb(), Pixel(b, 4, 24).ToArgb());
-			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 4, 40).ToArgb());
+			Assert.Equal(Color.Blue.ToArgb(), Pixel(b, 4, 24));
+			Assert.Equal(Color.Red.ToArgb(), Pixel(b, 4, 40));
 			Assert.NotNull(grid.Cells[1, 0].Image);
 		}
 

@@ -206,15 +206,15 @@ namespace Renvaren.IO
 					{
 						Open(m_deflated, m_encrypted);
 					}
-					if ( m_dataStream != m_cryptoStream && m_dataStream != m_baseStream )
+					if ( m_deflated )
 					{
 						m_dataStream.Close();
-					}
-					if ( m_deflated && m_length == 0 )
-					{
-						// The framework's deflater writes nothing for no data: an empty final
-						// block is written, so that the entry is valid deflate data.
-						(m_cryptoStream != null ? m_cryptoStream : m_baseStream).Write(new byte[] {3, 0}, 0, 2);
+						if ( m_length == 0 )
+						{
+							// The framework's deflater writes nothing for no data: an empty final
+							// block is written, so that the entry is valid deflate data.
+							(m_cryptoStream != null ? m_cryptoStream : m_baseStream).Write(new byte[] {3, 0}, 0, 2);
+						}
 					}
 					if ( m_cryptoStream != null )
 					{
@@ -244,8 +244,15 @@ namespace Renvaren.IO
 		{
 			for ( int i = offset; i < offset + count; i++ )
 			{
-				m_crc = CRC_TABLE[(m_crc ^ buffer[i]) & 0xFF] ^ (m_crc >> 8);
+				m_crc = _Crc32Step(m_crc, buffer[i]);
 			}
+		}
+		/// <summary>
+		/// One byte of CRC-32; the cipher's keys use the same step.
+		/// </summary>
+		private static uint _Crc32Step(uint crc, byte b)
+		{
+			return CRC_TABLE[(crc ^ b) & 0xFF] ^ (crc >> 8);
 		}
 		private static uint[] _MakeCrcTable()
 		{
@@ -284,9 +291,9 @@ namespace Renvaren.IO
 			}
 			private void _UpdateKeys(byte b)
 			{
-				m_key0 = CRC_TABLE[(m_key0 ^ b) & 0xFF] ^ (m_key0 >> 8);
+				m_key0 = _Crc32Step(m_key0, b);
 				m_key1 = (m_key1 + (m_key0 & 0xFF)) * 134775813 + 1;
-				m_key2 = CRC_TABLE[(m_key2 ^ (m_key1 >> 24)) & 0xFF] ^ (m_key2 >> 8);
+				m_key2 = _Crc32Step(m_key2, (byte)(m_key1 >> 24));
 			}
 			public int TransformBlock(byte[] input, int inputOffset, int count, byte[] output, int outputOffset)
 			{
