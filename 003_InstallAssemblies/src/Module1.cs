@@ -73,16 +73,16 @@ namespace InstallAssemblies
 			// Read information about .NET CF presence on system
 			configPath = "SOFTWARE\\Microsoft\\.NETCompactFramework";
 			dirKey = Registry.LocalMachine.OpenSubKey(configPath);
-			// This check runs before the mode is looked at, so desktop-only mode also stops here
+			// Desktop-only mode needs nothing from the compact framework, so only it goes on
 			// when the key is absent.
-			if (dirKey == null)
+			if (dirKey == null && StringType.StrCmp(mode, "d", false) != 0)
 			{
 				Interaction.MsgBox("Cannot find .NET Compact Framework. You must copy control assembly and designer assembly manualy.", (Microsoft.VisualBasic.MsgBoxStyle)(Constants.vbInformation), null);
 				return;
 			}
 			// Both registry roots are concatenated directly with folder names, so they must end
 			// with a backslash.
-			installPath = Conversions.ToString(dirKey.GetValue("sdkInstallRoot"));
+			installPath = Conversions.ToString(dirKey?.GetValue("sdkInstallRoot"));
 			// Read information about .NET Framework presence on system
 			configPath = "SOFTWARE\\Microsoft\\.NETFramework";
 			dirKey = Registry.LocalMachine.OpenSubKey(configPath);
@@ -163,31 +163,34 @@ namespace InstallAssemblies
 					// ToolBoxTabs.
 					dte2app = NewLateBinding.LateGet(NewLateBinding.LateIndexGet(NewLateBinding.LateGet(dte2, null, "Windows", new object[0], null, null, null), new object[] { "{B1E99781-AB81-11D0-B683-00AA00A3EE26}" }, null), null, "Object", new object[0], null, null, null);
 					object dte2tbx;
-					// If this tab is missing, Item throws and the outer catch also skips the
-					// Windows Forms tab.
-					dte2tbx = NewLateBinding.LateGet(NewLateBinding.LateGet(dte2app, null, "ToolBoxTabs", new object[0], null, null, null), null, "Item", new object[] { "Device Controls" }, null, null, null);
-					NewLateBinding.LateCall(dte2tbx, null, "Activate", new object[0], null, null, null, true);
-					try
+					// The compact framework designer assembly is added only where its set was installed.
+					if (StringType.StrCmp(mode, "f", false) == 0 | StringType.StrCmp(mode, "c", false) == 0)
 					{
-						// An existing entry is deleted first so a rerun does not add a duplicate.
-						// If no entry exists, the exception is ignored.
-						NewLateBinding.LateCall(NewLateBinding.LateGet(NewLateBinding.LateGet(dte2tbx, null, "ToolBoxItems", new object[0], null, null, null), null, "Item", new object[] { AddinName }, null, null, null), null, "Delete", new object[0], null, null, null, true);
-					}
-					catch (Exception ex3)
-					{
-						ProjectData.SetProjectError(ex3);
-						ProjectData.ClearProjectError();
-					}
-					// This tab gets the compact framework designer assembly whatever the mode. 8
-					// is passed unchanged as the format argument.
-					var argOptions = new object[] { AddinName, installPath + "v1.0.5000\\Windows CE\\Designer\\" + AddinName + "Designer.dll", 8 };
-					// Only the first argument, the name, is copied back if the callee changed it.
-					var optionalValue = new bool[] { true, false, false };
-					NewLateBinding.LateCall(NewLateBinding.LateGet(dte2tbx, null, "ToolBoxItems", new object[0], null, null, null), null, "Add", argOptions, null, null, optionalValue, true);
-					if (optionalValue[0])
-					{
-						// A copied-back name is used for the Windows Forms lookup and path below.
-						AddinName = Conversions.ToString(argOptions[0]);
+						// If this tab is missing, Item throws and the outer catch also skips the
+						// Windows Forms tab.
+						dte2tbx = NewLateBinding.LateGet(NewLateBinding.LateGet(dte2app, null, "ToolBoxTabs", new object[0], null, null, null), null, "Item", new object[] { "Device Controls" }, null, null, null);
+						NewLateBinding.LateCall(dte2tbx, null, "Activate", new object[0], null, null, null, true);
+						try
+						{
+							// An existing entry is deleted first so a rerun does not add a duplicate.
+							// If no entry exists, the exception is ignored.
+							NewLateBinding.LateCall(NewLateBinding.LateGet(NewLateBinding.LateGet(dte2tbx, null, "ToolBoxItems", new object[0], null, null, null), null, "Item", new object[] { AddinName }, null, null, null), null, "Delete", new object[0], null, null, null, true);
+						}
+						catch (Exception ex3)
+						{
+							ProjectData.SetProjectError(ex3);
+							ProjectData.ClearProjectError();
+						}
+						// 8 is passed unchanged as the format argument.
+						var argOptions = new object[] { AddinName, installPath + "v1.0.5000\\Windows CE\\Designer\\" + AddinName + "Designer.dll", 8 };
+						// Only the first argument, the name, is copied back if the callee changed it.
+						var optionalValue = new bool[] { true, false, false };
+						NewLateBinding.LateCall(NewLateBinding.LateGet(dte2tbx, null, "ToolBoxItems", new object[0], null, null, null), null, "Add", argOptions, null, null, optionalValue, true);
+						if (optionalValue[0])
+						{
+							// A copied-back name is used for the Windows Forms lookup and path below.
+							AddinName = Conversions.ToString(argOptions[0]);
+						}
 					}
 
 					dte2tbx = NewLateBinding.LateGet(NewLateBinding.LateGet(dte2app, null, "ToolBoxTabs", new object[0], null, null, null), null, "Item", new object[] { "Windows Forms" }, null, null, null);
