@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using Renvaren.IO;
 using Xunit;
@@ -49,10 +50,12 @@ namespace Renvaren.Tests
 			string tree = MakeTree();
 			Zip zip = Zip.Create(dir + "a.zip", true);
 			zip.Add(tree, "tree", false, null);
+			zip.Add(tree + "top.txt", "\\", false, null);
 			zip.Close();
 
 			using (SysZip other = ZipFile.OpenRead(dir + "a.zip"))
 			{
+				Assert.Equal(9, other.GetEntry("top.txt").Length);
 				string[] files = Directory.GetFiles(tree, "*", SearchOption.AllDirectories);
 				foreach (string file in files)
 				{
@@ -107,6 +110,15 @@ namespace Renvaren.Tests
 			Assert.Empty(ReadEntry(zip, "e"));
 			Assert.Equal("123456789", Encoding.ASCII.GetString(ReadEntry(zip, "a.txt")));
 			zip.Close();
+
+			// Written to a stream that cannot seek (a hash passes its bytes on), the sizes stand in
+			// data descriptors only, and the local headers hold zeros.
+			using (SysZip other = new SysZip(new CryptoStream(File.Create(dir + "s.zip"), new MD5CryptoServiceProvider(), CryptoStreamMode.Write), System.IO.Compression.ZipArchiveMode.Create))
+			using (Stream s = other.CreateEntry("a.txt").Open())
+				s.Write(Encoding.ASCII.GetBytes("123456789"), 0, 9);
+			zip = Zip.Open(dir + "s.zip");
+			Assert.Equal("123456789", Encoding.ASCII.GetString(ReadEntry(zip, "a.txt")));
+			zip.Close();
 		}
 
 		[Fact]
@@ -143,6 +155,11 @@ namespace Renvaren.Tests
 			zip = Zip.Open(dir + "c.zip");
 			Assert.Throws<ArchiveCorruptedException>(() => zip.Extract("stored.txt", dir + "bad", null));
 			zip.Close();
+
+			// A file with data but no end record is no archive, and is left as it was.
+			File.WriteAllText(dir + "text.zip", "just some text, and no archive at all");
+			Assert.Throws<IOException>(() => Zip.Open(dir + "text.zip"));
+			Assert.Equal("just some text, and no archive at all", File.ReadAllText(dir + "text.zip"));
 		}
 
 		[Fact]
@@ -165,6 +182,17 @@ namespace Renvaren.Tests
 			zip.Extract("tree\\top.txt", dir + "asked", null);
 			Assert.Equal("tree\\top.txt", asked);
 			Assert.Equal("top level", File.ReadAllText(dir + "asked/tree/top.txt"));
+
+			// The entries behind a deleted one move down with their data descriptors.
+			zip.Delete("tree\\sub\\deep\\empty.txt");
+			zip.Close();
+			byte[] bytes = File.ReadAllBytes(dir + "d.zip");
+			zip = Zip.Open(dir + "d.zip");
+			foreach (string name in new[] { "tree\\sub\\deep\\rand.bin", "tree\\sub\\nums.txt", "tree\\top.txt" })
+			{
+				byte[] descriptor = new byte[] { 0x50, 0x4b, 7, 8 }.Concat(BitConverter.GetBytes(zip.GetCrc(name))).ToArray();
+				Assert.Contains(BitConverter.ToString(descriptor), BitConverter.ToString(bytes));
+			}
 			zip.Close();
 		}
 
@@ -180,6 +208,8 @@ namespace Renvaren.Tests
 			Assert.Throws<IOException>(() => zip.OpenFile("x.txt", ZipFileMode.Add));
 			Assert.Throws<FileNotFoundException>(() => zip.OpenFile("y.txt", ZipFileMode.Replace));
 			WriteEntry(zip, "x.txt", ZipFileMode.AddReplace, "replaced");
+			// Closing another archive leaves this one's pending data alone.
+			Zip.Create(dir + "other.zip", true).Close();
 			zip.Close();
 
 			zip = Zip.Open(dir + "e.zip");
@@ -195,7 +225,9 @@ namespace Renvaren.Tests
 			Zip zip = Zip.Create(dir + "f.zip", true);
 			zip.Add(tree, "tree", false, null);
 			zip.CreateDirectory("new1\\new2");
-			zip.Comment = "a comment";
+			zip.CreateDirectory("new10");
+			// A comment far longer than 4 KB, the end record's search reaches it all the same.
+			zip.Comment = "a comment" + new string('.', 20000);
 			zip.Update();
 			long size = new FileInfo(dir + "f.zip").Length;
 			Assert.True(zip.Exist("new1") && zip.Exist("\\new1\\new2\\") && !zip.Exist("new3"));
@@ -214,12 +246,12 @@ namespace Renvaren.Tests
 
 			using (SysZip other = ZipFile.OpenRead(dir + "f.zip"))
 			{
-				Assert.Equal(new[] { "moved", "moved\\new2", "moved\\new2\\n.txt", "tree", "tree\\sub" }, other.Entries.Select(e => e.FullName).OrderBy(n => n));
+				Assert.Equal(new[] { "moved", "moved\\new2", "moved\\new2\\n.txt", "new10", "tree", "tree\\sub" }, other.Entries.Select(e => e.FullName).OrderBy(n => n));
 				using (StreamReader r = new StreamReader(other.GetEntry("moved\\new2\\n.txt").Open()))
 					Assert.Equal(File.ReadAllText(tree + "sub/nums.txt"), r.ReadToEnd());
 			}
 			zip = Zip.Open(dir + "f.zip");
-			Assert.Equal("a comment", zip.Comment);
+			Assert.Equal("a comment" + new string('.', 20000), zip.Comment);
 			zip.Close();
 		}
 
@@ -240,8 +272,13 @@ namespace Renvaren.Tests
 			Assert.Equal("auto", Encoding.ASCII.GetString(ReadEntry(zip, "d\\x.txt")));
 			zip.Delete("d", true);
 			Assert.Equal(3, updated);
-			zip.Close();
 			Assert.Equal(22, new FileInfo(dir + "g.zip").Length);
+			// Close closes a stream still open and writes its entry.
+			zip.OpenFile("y.txt", ZipFileMode.Add).WriteByte(65);
+			zip.Close();
+			zip = Zip.Open(dir + "g.zip");
+			Assert.Equal("A", Encoding.ASCII.GetString(ReadEntry(zip, "y.txt")));
+			zip.Close();
 		}
 	}
 }

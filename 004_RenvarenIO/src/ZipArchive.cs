@@ -43,6 +43,7 @@ namespace Renvaren.IO
 		private bool			m_autoUpdate;
 		private bool			m_caseSensitive;
 		private string			m_Temp;
+		private ArrayList		m_tempFiles;
 		private static int 		BLOCK_SIZE = 16384;
 		private byte[]	 		BLOCK;
 		#endregion
@@ -94,6 +95,7 @@ namespace Renvaren.IO
 			m_autoUpdate			= false;
 			m_caseSensitive			= false;
 			m_Temp					= System.IO.Path.GetTempPath();
+			m_tempFiles				= new ArrayList();
 			BLOCK					= new byte[BLOCK_SIZE];
 			#endregion
 
@@ -119,31 +121,40 @@ namespace Renvaren.IO
 			#endregion
 
 			#region Read archive
-			EndDirectoryHeader	ecdr = new EndDirectoryHeader();
-			ZipArchiveError 	err;
-			// A new or empty file has no end-of-central-directory record, so one is written at
-			// once. The rest of the constructor can then treat it like any other archive with zero
-			// entries.
-			if ( (err = _ReadEndCentralDir(ecdr)) == ZipArchiveError.NotFound )
+			// The file is closed again when it cannot be read as an archive.
+			try
 			{
-				_WriteEndCentralDir(ecdr);
-			}
-			else if ( err != ZipArchiveError.OK )
-			{
-				throw new IOException(err.ToString());
-			}
+				EndDirectoryHeader	ecdr = new EndDirectoryHeader();
+				ZipArchiveError 	err;
+				// A new or empty file has no end-of-central-directory record, so one is written at
+				// once. The rest of the constructor can then treat it like any other archive with zero
+				// entries. A file with data but no record is not an archive, and is left as it is.
+				if ( (err = _ReadEndCentralDir(ecdr)) == ZipArchiveError.NotFound && m_parentStream.Length == 0 )
+				{
+					_WriteEndCentralDir(ecdr);
+				}
+				else if ( err != ZipArchiveError.OK )
+				{
+					throw new IOException(err.ToString());
+				}
 
-			m_zipEntries = new ArrayList();
-			if ( (err = _GetZipFileList(ecdr)) != ZipArchiveError.OK )
-			{
-				throw new IOException(err.ToString());
-			}
-			// Entries stay sorted with ZipFileEntryLocalHeaderComparer from here on. Update walks
-			// them in that order and relies on it to shift each local block by the running byte
-			// counts.
-			m_zipEntries.Sort(new ZipFileEntryLocalHeaderComparer());
+				m_zipEntries = new ArrayList();
+				if ( (err = _GetZipFileList(ecdr)) != ZipArchiveError.OK )
+				{
+					throw new IOException(err.ToString());
+				}
+				// Entries stay sorted with ZipFileEntryLocalHeaderComparer from here on. Update walks
+				// them in that order and relies on it to shift each local block by the running byte
+				// counts.
+				m_zipEntries.Sort(new ZipFileEntryLocalHeaderComparer());
 
-			m_Comment = ecdr.m_comment;
+				m_Comment = ecdr.m_comment;
+			}
+			catch
+			{
+				m_parentStream.Close();
+				throw;
+			}
 			#endregion
 		}
 		/// <summary>
@@ -253,7 +264,9 @@ namespace Renvaren.IO
 					lfh.m_crc32 : 
 					_DatetimeToMSDosTime(entry.m_modDate) << 16;
 				zip = new ZipStream(m_parentStream, entry.m_fileName, ZipStreamMode.Read, password, (int)crc);
-				zip.SetLength(lfh.m_size);
+				// An entry with a data descriptor may have zero sizes in its local header, so the
+				// central directory's size is used.
+				zip.SetLength(entry.m_size);
 				#endregion
 			}
 			else
@@ -335,8 +348,9 @@ namespace Renvaren.IO
 		{
 			// Open streams are closed first so their data and sizes reach the entries before
 			// Update writes the central directory. The temp files are removed only after the
-			// archive stream is closed.
-			foreach ( ZipFileEntry entry in m_zipEntries )
+			// archive stream is closed. A copy of the list is walked, as a closed stream can
+			// start an Update, which sorts the list.
+			foreach ( ZipFileEntry entry in m_zipEntries.ToArray() )
 			{
 				if ( entry.m_stream != null )
 				{
@@ -377,7 +391,8 @@ namespace Renvaren.IO
 			{
 				path = path.Remove(path.Length - 1, 1);
 			}
-			path = System.IO.Path.GetDirectoryName(path)?.Replace('/', '\\');
+			// The root, empty once its backslash is removed, is its own parent.
+			path = (path == "") ? null : System.IO.Path.GetDirectoryName(path)?.Replace('/', '\\');
 			if ( path == null || path == "" || ! path.EndsWith("\\") )
 			{
 				path += "\\";
@@ -482,16 +497,17 @@ namespace Renvaren.IO
 		#endregion
 		#region CleanTemp
 		/// <summary>
-		/// Deletes temporaly files created in the temporaly path.
+		/// Deletes the temporaly files this archive created in the temporaly path.
 		/// </summary>
 		public void CleanTemp()
 		{
-			// Deletes every _rzl*.tmp in the temp folder, not only files created by this archive.
-			string[] files = System.IO.Directory.GetFiles(m_Temp, "_rzl*.tmp");
-			foreach ( string file in files )
+			// Only the temp files of this archive are deleted; another open archive may still
+			// need its own.
+			foreach ( string file in m_tempFiles )
 			{
 				File.Delete(file);
 			}
+			m_tempFiles.Clear();
 		}
 		#endregion
 		#region GetAttributes
@@ -662,22 +678,29 @@ namespace Renvaren.IO
 			// It is restored, and one Update runs, at the end.
 			bool bTmpAuto = m_autoUpdate;
 			m_autoUpdate = false;
-			if ( recursive )
+			// AutoUpdate is restored even when deleting fails.
+			try
 			{
-				path = _ParsePath(path);
-				ZipFileEntry entry = _GetZipFileEntry(path);
-				if  ( entry == null )
+				if ( recursive )
 				{
-					throw new DirectoryNotFoundException(path);
+					path = _ParsePath(path);
+					ZipFileEntry entry = _GetZipFileEntry(path);
+					if  ( entry == null )
+					{
+						throw new DirectoryNotFoundException(path);
+					}
+					if ( entry.IsDirectory() )
+					{
+						_DeleteRecursive(path);
+					}
+					
 				}
-				if ( entry.IsDirectory() )
-				{
-					_DeleteRecursive(path);
-				}
-				
+				Delete(path);
 			}
-			Delete(path);
-			m_autoUpdate = bTmpAuto;
+			finally
+			{
+				m_autoUpdate = bTmpAuto;
+			}
 			if ( m_autoUpdate )
 			{
 				Update();
@@ -777,11 +800,11 @@ namespace Renvaren.IO
 
 				while ( true )
 				{
-					// Every entry whose name starts with the source prefix is renamed, keeping the
-					// part after the prefix.
+					// The source itself and every entry under it are renamed, keeping the part
+					// after the prefix. A sibling whose name only begins alike is left alone.
 					foreach ( ZipFileEntry entry2 in m_zipEntries )
 					{
-						if ( entry2.GetName(m_caseSensitive).StartsWith(source) )
+						if ( (entry2.GetName(m_caseSensitive) + "\\").StartsWith(source + "\\") )
 						{
 							entry2.Rename(
 								destination2 + entry2.GetName(true).Remove(0, source.Length)
@@ -921,20 +944,24 @@ namespace Renvaren.IO
 						throw new IOException(ZipArchiveError.Read.ToString());
 					}
 					m_parentStream.Seek(ze.m_offsetToLocalHeader, SeekOrigin.Begin);
+					// An extended entry's data is followed by its 16-byte data descriptor, which
+					// belongs to the entry's block. The sizes come from the central directory,
+					// as the local header of an extended entry may hold zeros.
+					int descriptor = ((ze.m_flags & ZipFileFlags.ZipEntry_Extended) != 0) ? 16 : 0;
 					if ( ze.IsRemoved() )
 					{
 						// The position is stepped back by the space freed so far before this
 						// entry's own size is added to removedBytes.
 						m_parentStream.Seek((-removedBytes), SeekOrigin.Current);
 						removedBytes +=
-							(int)(30 + lfh.m_nameLength + lfh.m_extraLength + lfh.m_compSize);
+							(int)(30 + lfh.m_nameLength + lfh.m_extraLength + ze.m_compSize) + descriptor;
 						m_zipEntries.RemoveAt(i);
 						i--;
 					}
 					else
 					{
 						int from = ze.m_offsetToLocalHeader;
-						int count = (int)(30 + lfh.m_nameLength + lfh.m_extraLength + ze.m_compSize);
+						int count = (int)(30 + lfh.m_nameLength + lfh.m_extraLength + ze.m_compSize) + descriptor;
 						ze.m_offsetToLocalHeader -= removedBytes;
 						m_parentStream.Seek(ze.m_offsetToLocalHeader, SeekOrigin.Begin);
 						if ( ze.bDirty )
@@ -967,9 +994,9 @@ namespace Renvaren.IO
 								size = minSize;
 							}
 							from += size;
-							count = (int)ze.m_compSize;
+							count = (int)ze.m_compSize + descriptor;
 							// The local header is rewritten from the entry, and only the
-							// compressed data (m_compSize bytes) is then copied down behind it.
+							// compressed data and the descriptor are then copied down behind it.
 							_WriteLocalHeader(ze);
 						}
 						int to = (int)m_parentStream.Position;
@@ -1019,23 +1046,31 @@ namespace Renvaren.IO
 			System.IO.Directory.CreateDirectory(outDir);
 			FileStream fOut = new FileStream(outFile, FileMode.Create, FileAccess.Write);
 			
-			int fOutSize = (int)unpackFile.Length;
-			int count;
-			do
+			int crc1;
+			// Both streams are closed even when reading or writing fails.
+			try
 			{
-				// A read shorter than a block ends the loop. Progress is reported as a percentage
-				// of the unpacked length, or 100 for an empty entry.
-				count = unpackFile.Read(BLOCK, 0, BLOCK_SIZE);
-				fOut.Write(BLOCK, 0, count);
-				if ( progress != null )
+				int fOutSize = (int)unpackFile.Length;
+				int count;
+				do
 				{
-					progress(this, sourcePath, (fOutSize > 0) ? (int)unpackFile.Position * 100 / fOutSize : 100);
-				}
-			} while ( count >= BLOCK_SIZE );
-			
-			int crc1 = unpackFile.Crc;
-			unpackFile.Close();
-			fOut.Close();
+					// A read shorter than a block ends the loop. Progress is reported as a percentage
+					// of the unpacked length, or 100 for an empty entry.
+					count = unpackFile.Read(BLOCK, 0, BLOCK_SIZE);
+					fOut.Write(BLOCK, 0, count);
+					if ( progress != null )
+					{
+						progress(this, sourcePath, (fOutSize > 0) ? (int)(unpackFile.Position * 100 / fOutSize) : 100);
+					}
+				} while ( count >= BLOCK_SIZE );
+				
+				crc1 = unpackFile.Crc;
+			}
+			finally
+			{
+				unpackFile.Close();
+				fOut.Close();
+			}
 
 			// The CRC is compared only after both streams are closed, so a mismatch still leaves
 			// the written file on disk.
@@ -1136,7 +1171,16 @@ namespace Renvaren.IO
 
 			string destFile = _ParsePath(destPath + "\\" + System.IO.Path.GetFileName(sourcePath));
 			// Files are added at compression level 6.
-			ZipStream packFile = OpenFile(destFile, (replace) ? ZipFileMode.AddReplace : ZipFileMode.Add, password, 6);
+			ZipStream packFile;
+			try
+			{
+				packFile = OpenFile(destFile, (replace) ? ZipFileMode.AddReplace : ZipFileMode.Add, password, 6);
+			}
+			catch
+			{
+				fIn.Close();
+				throw;
+			}
 			
 			int fInSize = (int)fIn.Length;
 			int count;
@@ -1146,7 +1190,7 @@ namespace Renvaren.IO
 				packFile.Write(BLOCK, 0, count);
 				if ( progress != null )
 				{
-					progress(this, destFile, (fInSize > 0) ? (int)fIn.Position * 100 / fInSize : 100);
+					progress(this, destFile, (fInSize > 0) ? (int)(fIn.Position * 100 / fInSize) : 100);
 				}
 			} while ( count >= BLOCK_SIZE );
 			
@@ -1201,16 +1245,22 @@ namespace Renvaren.IO
 			}
 
 			bool bDir = System.IO.Directory.Exists(sourcePath);
-			if ( ! bDir )
+			// AutoUpdate is restored even when adding fails.
+			try
 			{
-				_Add(sourcePath, destPath, password, replace, progress);
+				if ( ! bDir )
+				{
+					_Add(sourcePath, destPath, password, replace, progress);
+				}
+				else
+				{
+					_AddEnumeration(sourcePath, destPath, password, replace, progress);
+				}
 			}
-			else
+			finally
 			{
-				_AddEnumeration(sourcePath, destPath, password, replace, progress);
+				m_autoUpdate = bTmpUpdate;
 			}
-
-			m_autoUpdate = bTmpUpdate;
 			if ( m_autoUpdate )
 			{
 				Update();
@@ -1703,9 +1753,9 @@ namespace Renvaren.IO
 			}
 			#endregion
 
-			// The scan goes back at most 0xFFF bytes. An end record behind a longer archive
-			// comment, or a file under 22 bytes, gives NotFound.
-			int max = (offset > 0x00000FFF) ? 0x00000FFF : offset; //max comment size + 1
+			// The scan goes back at most 0xFFFF bytes, the longest archive comment. A file under
+			// 22 bytes gives NotFound.
+			int max = (offset > 0x0000FFFF) ? 0x0000FFFF : offset; //max comment size
 
 			for ( int i = 0; i <= max ; i++ ) 
 			{
@@ -1828,7 +1878,7 @@ namespace Renvaren.IO
 			byte slashCount = 0;
 			int index = 0;
 
-			while ( (index = path.IndexOf('/', index + 1)) >= 0 )
+			while ( (index = path.IndexOf('\\', index + 1)) >= 0 )
 			{
 				if ( index != path.Length - 1 )
 				{
@@ -1962,7 +2012,9 @@ namespace Renvaren.IO
 				}
 			}
 			num++;
-			return m_Temp + "_rzl" + num.ToString() + ".tmp";
+			string tempName = m_Temp + "_rzl" + num.ToString() + ".tmp";
+			m_tempFiles.Add(tempName);
+			return tempName;
 		}
 		/// <summary>
 		/// '*' tries every remaining position of the name and succeeds if it ends the pattern. '?'
