@@ -244,6 +244,14 @@ namespace Renvaren.Tests
 			Assert.NotEmpty(dark);
 			Assert.True(dark.Min() > 30);
 
+			// A style put in another's place redraws the grid when it changes; its name stays unique.
+			Style purple = NewStyle("A", Color.Black);
+			grid.Styles[grid.Styles.IndexOf("A")] = purple;
+			Paint();
+			purple.BackColor = Color.Purple;
+			Assert.Equal(Color.Purple.ToArgb(), Pixel(Paint(), 3, 45));
+			Assert.Throws<ArgumentException>(() => grid.Styles[0] = NewStyle("A", Color.Black));
+
 			Assert.Throws<ArgumentException>(() => grid.Styles.Add(NewStyle("N", Color.Black)));
 			Style unnamed = new Style();
 			grid.Styles.Add(unnamed);
@@ -353,10 +361,47 @@ namespace Renvaren.Tests
 			Assert.Equal("r0", grid.Cells[0, 1].Text);
 
 			grid.Focus();
+			// One notch scrolls the system's wheel lines; more notches stop at the top.
+			int top = grid.ScrollVPos;
 			Xdo(At(100, 100) + " click 4");
+			Assert.Equal(top - SystemInformation.MouseWheelScrollLines, grid.ScrollVPos);
+			Xdo("click --repeat 20 4");
 			Assert.Equal(0, grid.ScrollVPos);
 			Paint();
 			Assert.Equal(1, grid.GetCellAtPoint(new Point(20, 42)).RowIndex);
+		}
+
+		[Fact]
+		public void MapsCellsWithoutHeadersAndAroundHiddenOnes()
+		{
+			// Rows and columns of no size take no place on the screen.
+			Fill(10, 4);
+			grid.Rows[1].Height = 0;
+			grid.Columns[1].Width = 0;
+			ShowForm();
+			Paint();
+			Cell cell = grid.GetCellAtPoint(new Point(100, 45));
+			Assert.Equal(new[] { 2, 2 }, new[] { cell.RowIndex, cell.ColumnIndex });
+			Assert.Same(cell, grid.Cells[2, 2]);
+			Assert.Equal("3", cell.Text);
+
+			// Without headers, a grid scrolled both ways shows row 1 and column 1 first.
+			form.Controls.Remove(grid);
+			grid = new SmartGrid();
+			grid.Dock = DockStyle.Fill;
+			form.Controls.Add(grid);
+			Fill(50, 6);
+			grid.ColumnHeadersVisible = false;
+			grid.SelectionBackColor = Color.Blue;
+			Paint();
+			grid.ScrollVPos = 1;
+			grid.ScrollHPos = 1;
+			Paint();
+			Assert.Equal("4.5", grid.Cells[3, 2].Text);
+			grid.ActivateCell(3, 2);
+			Bitmap b = Paint();
+			Assert.Equal(Color.Blue.ToArgb(), Pixel(b, 100, 41));
+			Assert.NotEqual(Color.Blue.ToArgb(), Pixel(b, 30, 25));
 		}
 
 		[Fact]
@@ -413,7 +458,12 @@ namespace Renvaren.Tests
 			price.ImageList = images;
 			price.ImageMember = "kind";
 			price.CustomizeCells = true;
+			price.GridLine = false;
+			price.Alignment = Alignment.MiddleRight;
 			grid.Columns.Add(price);
+			Column clone = price.Clone();
+			Assert.False(clone.GridLine);
+			Assert.Equal(Alignment.MiddleRight, clone.Alignment);
 			grid.GridLines = false;
 			grid.DockedColumns = 1;
 			grid.HeaderBackColor = Color.Green;

@@ -496,33 +496,37 @@ namespace Renvaren.Controls.SmartGrid
 
 		private int RowToDisplay(int ix)
 		{
-			// Docked rows sit at a fixed display position, shifted only by the header offset of
-			// IndexTop. Rows scrolled out above the floating area return -1.
+			Row row = ix < Parent.Rows.Count ? Parent.Rows[ix] : null;
+			// Docked rows sit at a fixed display position, shifted only by the header row. Rows
+			// scrolled out above the floating area return -1.
 			if (ix < DockedRows)
-				return ix - IndexTop;
-			if (ix < IndexTopFloating)
+				ix += Parent.ColumnHeadersVisible ? 1 : 0;
+			else if (ix < IndexTopFloating)
 				return -1;
-			ix -= IndexTopFloating;
-			ix -= IndexTop;
-			ix += DockedRows;
-			// Rows beyond the last one built (off the bottom) are not displayed and give -1.
-			if (ix >= m_Rows.Length)
-				ix = -1;
+			else
+				ix += (Parent.ColumnHeadersVisible ? 1 : 0) - IndexTopFloating + DockedRows;
+			// Rows of no height take no display row, so the row is looked for from there
+			// upwards. Rows beyond the last one built (off the bottom) are not displayed and give
+			// -1.
+			ix = System.Math.Min(ix, m_Rows.Length - 1);
+			while (ix >= 0 && m_Rows[ix] != row)
+				ix--;
 			return ix;
 		}
 
 		private int ColumnToDisplay(int ix)
 		{
 			// Same mapping as RowToDisplay, applied to columns and the horizontal scroll.
+			Column column = ix < Parent.Columns.Count ? Parent.Columns[ix] : null;
 			if (ix < DockedColumns)
-				return ix - IndexLeft;
-			if (ix < IndexLeftFloating)
+				ix += Parent.RowHeadersVisible ? 1 : 0;
+			else if (ix < IndexLeftFloating)
 				return -1;
-			ix -= IndexLeftFloating;
-			ix -= IndexLeft;
-			ix += DockedColumns;
-			if (ix >= m_Columns.Length)
-				ix = -1;
+			else
+				ix += (Parent.RowHeadersVisible ? 1 : 0) - IndexLeftFloating + DockedColumns;
+			ix = System.Math.Min(ix, m_Columns.Length - 1);
+			while (ix >= 0 && m_Columns[ix] != column)
+				ix--;
 			return ix;
 		}
 
@@ -606,6 +610,11 @@ namespace Renvaren.Controls.SmartGrid
 			int ixRow = IndexTop;
 			for(int i = 0; i < cy; i++)
 			{
+				// Rows of no height were left out by ScrollIterateAdder, and are stepped over
+				// here too.
+				while (ixRow >= 0 && Parent.Rows[ixRow].Height <= 0)
+					if (++ixRow == DockedRows)
+						ixRow = IndexTopFloating;
 				Row row = m_Rows[i];
 				int colX = offset;
 				
@@ -616,6 +625,9 @@ namespace Renvaren.Controls.SmartGrid
 				int ixCol = IndexLeft;
 				for(int j = 0; j < cx; j++)
 				{
+					while (ixCol >= 0 && Parent.Columns[ixCol].Width <= 0)
+						if (++ixCol == DockedColumns)
+							ixCol = IndexLeftFloating;
 					Column col = m_Columns[j];
 					
 					bool bSelected = false;

@@ -71,11 +71,10 @@ namespace Renvaren.Controls.SmartGrid
 			AlternatingStyle = column.AlternatingStyle;
 			SelectionStyle = column.SelectionStyle;
 
-			// GridLine and Alignment are reset to their defaults rather than copied. ImageList is
-			// shared by reference, and Parent is not copied, so the clone is detached.
+			// ImageList is shared by reference, and Parent is not copied, so the clone is detached.
 			m_bCustomizeCells = column.CustomizeCells;
-			m_bGridLine = true;
-			m_Alignment = Alignment.TopLeft;
+			m_bGridLine = column.m_bGridLine;
+			m_Alignment = column.m_Alignment;
 
 		}
 		public virtual Column Clone()

@@ -151,6 +151,9 @@ namespace Renvaren.Controls.SmartGrid
 			}
 			set
 			{
+				// The header row's data is the column collection itself, and is not written.
+				if (m_data is ColumnCollection)
+					return;
 				if ((column as Column).DataMember == "")
 					this[column.Index] = value;
 				else

@@ -931,10 +931,10 @@ namespace Renvaren.Controls.SmartGrid
 
 			if (m_vScrollBar != null)
 			{
-				// The wheel delta is applied in scroll units, and one notch usually reports 120.
+				// One notch reports a delta of 120 and scrolls the system's wheel lines, as rows.
 				// The value is clamped so the bar stops at Maximum-LargeChange+1, the last value a
 				// user can reach by dragging.
-				int val = m_vScrollBar.Value - e.Delta;
+				int val = m_vScrollBar.Value - e.Delta * SystemInformation.MouseWheelScrollLines / 120;
 
 				if (val < m_vScrollBar.Minimum)
 					val = m_vScrollBar.Minimum;
@@ -1145,7 +1145,7 @@ namespace Renvaren.Controls.SmartGrid
 			m_bmpBuffer = new Bitmap(width, height);
 			m_grBuffer = Graphics.FromImage(m_bmpBuffer);
 			m_bmpTmp = new Bitmap(width, height);
-			m_grTmp = Graphics.FromImage(m_bmpBuffer);
+			m_grTmp = Graphics.FromImage(m_bmpTmp);
 
 			// force a recalculation and update on next Invalidate()
 			m_drawState = DrawState.Empty;
@@ -1635,17 +1635,24 @@ namespace Renvaren.Controls.SmartGrid
 		public void SaveXml(string fileName)
 		{
 			XmlTextWriter writer = new XmlTextWriter(fileName, System.Text.Encoding.Unicode);
-			writer.Formatting = System.Xml.Formatting.Indented;
-			
-			writer.WriteStartDocument(true);
-			writer.WriteStartElement("DSSmartGrid");
-			writer.WriteAttributeString("xmlns", null, "http://www.gridvendor.example/schemas/DSSmartGrid.xsd");
+			// The file is closed even when saving fails.
+			try
+			{
+				writer.Formatting = System.Xml.Formatting.Indented;
+				
+				writer.WriteStartDocument(true);
+				writer.WriteStartElement("DSSmartGrid");
+				writer.WriteAttributeString("xmlns", null, "http://www.gridvendor.example/schemas/DSSmartGrid.xsd");
 
-			this.SaveXml(writer);
+				this.SaveXml(writer);
 
-			writer.WriteEndElement();
-			writer.Flush();
-			writer.Close();
+				writer.WriteEndElement();
+				writer.Flush();
+			}
+			finally
+			{
+				writer.Close();
+			}
 		}
 
 		/// <summary>

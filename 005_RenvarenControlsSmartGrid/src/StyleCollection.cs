@@ -75,14 +75,29 @@ namespace Renvaren.Controls.SmartGrid {
 		}
 
 		public void Insert(int index, Style style) {
+			// Names stay unique, as in Add.
+			if (Contains(style.Name)) {
+				throw new System.ArgumentException("Duplicate style name: " + style.Name);
+			}
+			if (style.Name == "") {
+				style.Name = CreateStyleName(style);
+			}
 			List.Insert(index, style);
 		}
 
 		public Style this[int index] {
 			get { return (Style)InnerList[index]; }
-			// Writes InnerList directly, so OnSet hooks do not run and Changed subscriptions are
-			// not moved to the new style.
-			set { InnerList[index] = value; }
+			// Goes through List, so OnSetComplete moves the Changed subscription to the new
+			// style. Its name may only be that of the style it replaces.
+			set {
+				if (Contains(value.Name) && IndexOf(value.Name) != index) {
+					throw new System.ArgumentException("Duplicate style name: " + value.Name);
+				}
+				if (value.Name == "") {
+					value.Name = CreateStyleName(value);
+				}
+				List[index] = value;
+			}
 		}
 
 		public Style this[string name] {

@@ -163,6 +163,9 @@ namespace Renvaren.Drawing
 					if (text.IndexOf('\n') == -1)
 					{
 						float stringHeight = stringSizeF.Height;
+						// A line taller than the rectangle is cut off.
+						if (stringHeight > height)
+							bShowWhole = false;
 
 						float xPos = layoutRectangle.X;
 						float yPos = layoutRectangle.Y;
