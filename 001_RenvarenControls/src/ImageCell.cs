@@ -72,10 +72,11 @@ namespace Renvaren.Controls
             {
 
             }
-            // Indexes outside the list draw nothing.
+            // Indexes outside the list draw nothing. The list gives a new copy of the image on
+            // each read, so the shared cache keeps one copy per index.
             if (index < 0 || index >= this.m_ImageList.Images.Count)
                 return null;
-            return this.m_ImageList.Images[index];
+            return ImageCache.GlobalCache[this.m_ImageList, index];
         }   
         protected override void DrawContent(Graphics gr, Rectangle drawbounds,object data)
         {
@@ -129,7 +130,9 @@ namespace Renvaren.Controls
                     imgrect = Rectangle.Intersect(imgrect, tsrc);
                     drawbounds.Width = imgrect.Width;
                     drawbounds.Height = imgrect.Height;
-                    drawbounds.Offset(x, y);
+                    // Only positive offsets move the destination; negative ones were already
+                    // handled by cropping the source.
+                    drawbounds.Offset(x > 0 ? x : 0, y > 0 ? y : 0);
                 }
                 gr.DrawImage(img, drawbounds, imgrect.X, imgrect.Y, imgrect.Width, imgrect.Height, GraphicsUnit.Pixel, this.m_ia);
             }

@@ -152,6 +152,7 @@ namespace Renvaren.Controls.Design
 				//find the designer
 				string assemblyFile = keyDesigner.GetValue(@"DesignerAssembly") as string;
 				string designerClass = keyDesigner.GetValue(@"DesignerClass") as string;
+				keyDesigner.Close();
 				if (assemblyFile == null || designerClass == null)
 				{
 					throw new DesignerException();
