@@ -64,25 +64,27 @@ namespace Renvaren.Controls.SmartGrid {
 				throw new System.NullReferenceException();
 			}
 
-			if (Contains(style.Name)) {
-				throw new System.ArgumentException("Duplicate style name: " + style.Name);
-			}
-			// Only an empty name gets a generated one; any other name must already be unique.
-			if (style.Name == "") {
-				style.Name = CreateStyleName(style);
-			}
+			CheckName(style, -1);
 			return List.Add(style);
 		}
 
 		public void Insert(int index, Style style) {
-			// Names stay unique, as in Add.
-			if (Contains(style.Name)) {
+			CheckName(style, -1);
+			List.Insert(index, style);
+		}
+
+		/// <summary>
+		/// Names stay unique: a name already taken is refused unless it is that of the style at
+		/// index, which is being replaced. Only an empty name gets a generated one.
+		/// </summary>
+		private void CheckName(Style style, int index) {
+			int same = IndexOf(style.Name);
+			if (same >= 0 && same != index) {
 				throw new System.ArgumentException("Duplicate style name: " + style.Name);
 			}
 			if (style.Name == "") {
 				style.Name = CreateStyleName(style);
 			}
-			List.Insert(index, style);
 		}
 
 		public Style this[int index] {
@@ -90,12 +92,7 @@ namespace Renvaren.Controls.SmartGrid {
 			// Goes through List, so OnSetComplete moves the Changed subscription to the new
 			// style. Its name may only be that of the style it replaces.
 			set {
-				if (Contains(value.Name) && IndexOf(value.Name) != index) {
-					throw new System.ArgumentException("Duplicate style name: " + value.Name);
-				}
-				if (value.Name == "") {
-					value.Name = CreateStyleName(value);
-				}
+				CheckName(value, index);
 				List[index] = value;
 			}
 		}
