@@ -145,9 +145,13 @@ namespace Renvaren.Controls.SmartGrid
 
 		internal int CellTypeIndex
 		{
-			// Index into the parent's color table: 0 is normal, 1 alternating, 2 selected, 3
-			// header. Foreground colors are found at 4 plus this value.
-			get { return Header ? 3 : (Selected ? 2 : (Alternating ? 1 : 0)); }
+			// Index of the cell's background in the parent's color table. Its foreground is found
+			// at CellFore plus this value.
+			get
+			{
+				return (int)(Header ? ColorElements.CellBackHeader : (Selected ? ColorElements.CellBackSelected :
+					(Alternating ? ColorElements.CellBackAlt : ColorElements.CellBack)));
+			}
 		}
 
 		protected internal virtual void Draw(Graphics gr)
@@ -222,7 +226,7 @@ namespace Renvaren.Controls.SmartGrid
 			{
 				System.Drawing.Color fgcolor = style.ForeColor;
 				if (fgcolor == System.Drawing.Color.Transparent)
-					fgcolor = Parent.GetColor(4 + ixType);
+					fgcolor = Parent.GetColor((int)ColorElements.CellFore + ixType);
 
 				Alignment txtAlign = style.TextAlignment;
 				if (txtAlign == Alignment.Default)
@@ -315,7 +319,7 @@ namespace Renvaren.Controls.SmartGrid
 			{
 				System.Drawing.Color fgcolor = Style.ForeColor;
 				if (fgcolor == System.Drawing.Color.Transparent)
-					fgcolor = Parent.GetColor(4 + CellTypeIndex);
+					fgcolor = Parent.GetColor((int)ColorElements.CellFore + CellTypeIndex);
 				System.Drawing.Point[] pts = new System.Drawing.Point[3];
 				pts[0].X = X + 3; pts[1].X = X + 3; pts[2].X = X + 8;
 				pts[0].Y = Y + 2; pts[1].Y = Y + 12; pts[2].Y = Y + 7;
@@ -348,7 +352,7 @@ namespace Renvaren.Controls.SmartGrid
 
 		private void DrawBackground(Graphics gr)
 		{
-			System.Drawing.SolidBrush brush = (System.Drawing.SolidBrush)SmartGrid.GetBrush(Parent.BackgroundColor);
+			Brush brush = SmartGrid.GetBrush(Parent.BackgroundColor);
 			// First fills the strip right of the cells down to GridHeight, then the full-width
 			// band below the cells.
 			System.Drawing.Rectangle rect = new System.Drawing.Rectangle(GridWidth, 0, m_width - GridWidth, GridHeight);

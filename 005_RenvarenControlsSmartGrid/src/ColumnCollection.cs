@@ -18,7 +18,7 @@ namespace Renvaren.Controls.SmartGrid
 
 			// The header column is never stored in the list. It is reached only through a negative
 			// indexer value.
-			m_HeaderColumn = new Column(12, "", "");
+			m_HeaderColumn = new Column(SmartGrid.DefaultRowHeaderWidth, "", "");
 			m_HeaderColumn.Parent = parent;
 		}
 

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using System.Resources;
 
 namespace Renvaren.Controls.SmartGrid {
 	public enum Alignment {
@@ -28,7 +27,7 @@ namespace Renvaren.Controls.SmartGrid {
 		CellForeAlt			= 5,
 		CellForeSelected	= 6,
 		CellForeHeader		= 7,
-		Backgroud			= 8,
+		Background			= 8,
 		GridLines			= 9,
 		/// <summary>
 		/// Number of entries above, usable as an array length.

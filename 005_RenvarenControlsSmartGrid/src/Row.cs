@@ -143,21 +143,21 @@ namespace Renvaren.Controls.SmartGrid
 					return null;
 				// The header row shows the column's header text instead of data.
 				if (m_data is ColumnCollection)
-					return (column as Column).HeaderText;			
+					return column.HeaderText;			
 				// An empty DataMember means the column binds by position rather than by name.
-				if ((column as Column).DataMember == "")
+				if (column.DataMember == "")
 					return this[column.Index];	
-				return this[(column as Column).DataMember];
+				return this[column.DataMember];
 			}
 			set
 			{
 				// The header row's data is the column collection itself, and is not written.
 				if (m_data is ColumnCollection)
 					return;
-				if ((column as Column).DataMember == "")
+				if (column.DataMember == "")
 					this[column.Index] = value;
 				else
-					this[(column as Column).DataMember] = value;
+					this[column.DataMember] = value;
 			
 			}
 		}
@@ -180,8 +180,8 @@ namespace Renvaren.Controls.SmartGrid
 		{
 			this.Parent = parent;
 			// The header row wraps the column collection, which makes IsHeader true for it.
-			this.m_HeaderRow = new Row((IList )parent.Columns);
-			this.m_HeaderRow.Height = 20;
+			this.m_HeaderRow = new Row(parent.Columns);
+			this.m_HeaderRow.Height = SmartGrid.DefaultColumnHeaderHeight;
 		}
 
 		[Browsable(false)]

@@ -161,7 +161,7 @@ namespace Renvaren.Controls.SmartGrid
 
 			// Indexed by ColorElements, so the array must stay at least as large as the highest
 			// element value plus one.
-			m_Colors = new Color[10];
+			m_Colors = new Color[(int)ColorElements._Count];
 			m_Colors[(int)ColorElements.CellBack] = SystemColors.Window;
 			m_Colors[(int)ColorElements.CellBackAlt] = SystemColors.Window;
 			m_Colors[(int)ColorElements.CellBackSelected] = SystemColors.Highlight;
@@ -172,7 +172,7 @@ namespace Renvaren.Controls.SmartGrid
 			m_Colors[(int)ColorElements.CellForeHeader] = SystemColors.ControlText;
 			m_Colors[(int)ColorElements.CellForeSelected] = SystemColors.HighlightText;
 
-			m_Colors[(int)ColorElements.Backgroud] = SystemColors.AppWorkspace;
+			m_Colors[(int)ColorElements.Background] = SystemColors.AppWorkspace;
 			m_Colors[(int)ColorElements.GridLines] = Color.Gray;
 
 			m_DefaultStyle = new Style();
@@ -519,8 +519,8 @@ namespace Renvaren.Controls.SmartGrid
 		]
 		public Color BackgroundColor
 		{
-			get { return m_Colors[(int)ColorElements.Backgroud]; }
-			set { if (m_Colors[(int)ColorElements.Backgroud] != value) { m_Colors[(int)ColorElements.Backgroud] = value; SetChangeGlobal(); }  }
+			get { return m_Colors[(int)ColorElements.Background]; }
+			set { if (m_Colors[(int)ColorElements.Background] != value) { m_Colors[(int)ColorElements.Background] = value; SetChangeGlobal(); }  }
 		}
 
 		[
@@ -817,11 +817,11 @@ namespace Renvaren.Controls.SmartGrid
 				else
 				{
 					int viewport = this.ScrollVVisible ? this.Width - m_iScrollWidth: this.Width;
-					int leftWitdh = this.RowHeadersVisible ? this.RowHeaderWidth : 0;
+					int leftWidth = this.RowHeadersVisible ? this.RowHeaderWidth : 0;
 					for (int i = 0; i < this.DockedColumns; i++)
-						leftWitdh += m_colColumns[i].Width;
+						leftWidth += m_colColumns[i].Width;
 
-					int width = leftWitdh;
+					int width = leftWidth;
 
 					int iBegin = colLeft;
 					int iEnd = m_colColumns.Count - 1;
@@ -1360,13 +1360,13 @@ namespace Renvaren.Controls.SmartGrid
 		/// Stores the last value, so SetChangeScroll receives the change rather than an absolute
 		/// position.
 		/// </summary>
-		int s_scrollLastH = 0;
+		int m_scrollLastH = 0;
 		private void OnScrollHorizontal()
 		{
 			int pos = m_hScrollBar.Value;
-			SetChangeScroll(pos - s_scrollLastH, 0);
+			SetChangeScroll(pos - m_scrollLastH, 0);
 
-			s_scrollLastH = pos;
+			m_scrollLastH = pos;
 		}
 
 		[
@@ -1469,13 +1469,13 @@ namespace Renvaren.Controls.SmartGrid
 			}
 		}
 
-		int s_scrollLastV = 0;
+		int m_scrollLastV = 0;
 		private void OnScrollVertical()
 		{
 			int pos = m_vScrollBar.Value;
-			SetChangeScroll(0, pos - s_scrollLastV);
+			SetChangeScroll(0, pos - m_scrollLastV);
 
-			s_scrollLastV = pos;
+			m_scrollLastV = pos;
 		}
 
 		[

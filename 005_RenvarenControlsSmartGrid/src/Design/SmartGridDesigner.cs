@@ -26,9 +26,7 @@ namespace Renvaren.Controls.SmartGrid.Design
 		{
 			if (value is Column)
 			{
-				Column obj = (Column)value;
-				System.ComponentModel.PropertyDescriptorCollection props = TypeDescriptor.GetProperties(value, attributes);
-				return props;
+				return TypeDescriptor.GetProperties(value, attributes);
 			}
 			return base.GetProperties (context, value, attributes);
 		}
@@ -151,9 +149,7 @@ namespace Renvaren.Controls.SmartGrid.Design
 		{
 			if (value is Column)
 			{
-				Column obj = (Column)value;
-				System.ComponentModel.PropertyDescriptorCollection props = TypeDescriptor.GetProperties(value, attributes);
-				return props;
+				return TypeDescriptor.GetProperties(value, attributes);
 			}
 			return base.GetProperties (context, value, attributes);
 		}

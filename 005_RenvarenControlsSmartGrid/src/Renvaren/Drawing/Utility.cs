@@ -172,7 +172,7 @@ namespace Renvaren.Drawing
 
 						if (verticalAlignment != Renvaren.Controls.SmartGrid.VerticalAlignment.Top)
 						{
-							float b = (float) height - (float) stringHeight;
+							float b = height - stringHeight;
 							if (verticalAlignment == Renvaren.Controls.SmartGrid.VerticalAlignment.Middle)
 							{
 								b /= 2.0F;
@@ -182,10 +182,10 @@ namespace Renvaren.Drawing
 
 						if (horizontalAlignment != HorizontalAlignment.Left)
 						{
-							float xpAdd = ((float) width) - stringWidth;
+							float xpAdd = width - stringWidth;
 							if (horizontalAlignment == HorizontalAlignment.Center)
 							{
-								xpAdd = (float) xpAdd / (float)2.0F;
+								xpAdd /= 2.0F;
 							}
 							xPos += xpAdd;
 						}
@@ -208,12 +208,12 @@ namespace Renvaren.Drawing
 						
 						// Estimates per-line height from the total. For example, 3 lines measuring
 						// 45 gives 15 each.
-						float sh = ((float) stringHeight) / ((float) count);
+						float sh = stringHeight / count;
 
 						if (stringHeight > height)
 						{
 							// Keeps only whole lines that fit, but always at least one.
-							count = (int)Math.Floor((double)(height/sh));
+							count = (int)Math.Floor(height / sh);
 
 							if (count < 1)
 								count = 1;
@@ -225,7 +225,7 @@ namespace Renvaren.Drawing
 
 						if (verticalAlignment != Renvaren.Controls.SmartGrid.VerticalAlignment.Top)
 						{
-							float yOff = ((float) height) - (((float) sh) * count);
+							float yOff = height - sh * count;
 							if (verticalAlignment == Renvaren.Controls.SmartGrid.VerticalAlignment.Middle)
 							{
 								yOff /= 2.0F;
@@ -243,7 +243,7 @@ namespace Renvaren.Drawing
 							if (horizontalAlignment != HorizontalAlignment.Left)
 							{
 								stringSizeF = gr.MeasureString(line, font);
-								xOff = ((float) width) - stringSizeF.Width;
+								xOff = width - stringSizeF.Width;
 								if (horizontalAlignment == HorizontalAlignment.Center)
 								{
 									xOff /= 2.0F;
@@ -269,12 +269,12 @@ namespace Renvaren.Drawing
 
 					float stringHeight = stringSizeF.Height;
 
-					float sh = ((float) stringHeight) / ((float) lineCount);
+					float sh = stringHeight / lineCount;
 
 
 					// Maximum number of lines the height can hold, at least one. The arrays below
 					// are sized to this.
-					int count = (int)Math.Floor((double)(height/sh));
+					int count = (int)Math.Floor(height / sh);
 
 					if (count < 1)
 						count = 1;
@@ -312,7 +312,7 @@ namespace Renvaren.Drawing
 
 							// First guess at how many characters fit, assuming equal character
 							// widths. For example, 100 chars at 400px into 120px gives 30.
-							int strLen = (int)(((float) lineLength) * ((float) width) / ((float) lineWidth));
+							int strLen = (int)((float)lineLength * width / lineWidth);
 
 							if (strLen < 1)
 							{
@@ -456,7 +456,7 @@ namespace Renvaren.Drawing
 					{
 						// Vertical offset uses the lines actually shown, not the source line
 						// count.
-						float yOff = ((float) height) - (((float) sh) * displayLinesCount);
+						float yOff = height - sh * displayLinesCount;
 						if (verticalAlignment == Renvaren.Controls.SmartGrid.VerticalAlignment.Middle)
 						{
 							yOff /= 2.0F;
@@ -472,7 +472,7 @@ namespace Renvaren.Drawing
 						String line = displayLines[i];
 						if (horizontalAlignment != HorizontalAlignment.Left)
 						{
-							xOff = ((float) width) - displayLinesWidth[i];
+							xOff = width - displayLinesWidth[i];
 							if (horizontalAlignment == HorizontalAlignment.Center)
 							{
 								xOff /= 2.0F;
