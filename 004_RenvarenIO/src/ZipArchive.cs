@@ -927,7 +927,7 @@ namespace Renvaren.IO
 						_CopyBlock(ze);
 						if ( (ze.m_flags & ZipFileFlags.ZipEntry_Extended) != 0 )
 						{
-							_WriteExtentedHeader(ze);
+							_WriteExtendedHeader(ze);
 						}
 					}
 				}
@@ -1021,11 +1021,11 @@ namespace Renvaren.IO
 			#endregion
 
 			#region Update End Header
-			int size2 = (int)(m_parentStream.Position - offsetToCentralStart);
+			int centralSize = (int)(m_parentStream.Position - offsetToCentralStart);
 			// The entry counts are ushort fields, so more than 65535 entries wrap.
 			ecdr.m_numEntries = (ushort)m_zipEntries.Count;
 			ecdr.m_totalNumEntries = (ushort)m_zipEntries.Count;
-			ecdr.m_size = size2;
+			ecdr.m_size = centralSize;
 			ecdr.m_offsetToStart = offsetToCentralStart;
 			ecdr.m_offset = (int)m_parentStream.Position;
 			#endregion
@@ -1046,7 +1046,7 @@ namespace Renvaren.IO
 			System.IO.Directory.CreateDirectory(outDir);
 			FileStream fOut = new FileStream(outFile, FileMode.Create, FileAccess.Write);
 			
-			int crc1;
+			int crc;
 			// Both streams are closed even when reading or writing fails.
 			try
 			{
@@ -1064,7 +1064,7 @@ namespace Renvaren.IO
 					}
 				} while ( count >= BLOCK_SIZE );
 				
-				crc1 = unpackFile.Crc;
+				crc = unpackFile.Crc;
 			}
 			finally
 			{
@@ -1074,7 +1074,7 @@ namespace Renvaren.IO
 
 			// The CRC is compared only after both streams are closed, so a mismatch still leaves
 			// the written file on disk.
-			if ( crc1 != GetCrc(sourcePath) )
+			if ( crc != GetCrc(sourcePath) )
 			{
 				throw new ArchiveCorruptedException("Invalid CRC.");
 			}
@@ -1844,7 +1844,7 @@ namespace Renvaren.IO
 
 			return ZipArchiveError.OK;
 		}
-		private ZipArchiveError _WriteExtentedHeader(ZipFileEntry entry)
+		private ZipArchiveError _WriteExtendedHeader(ZipFileEntry entry)
 		{
 			ExtendedFileHeader ext = new ExtendedFileHeader();
 
@@ -2091,8 +2091,7 @@ namespace Renvaren.IO
 			{
 				return true;
 			}
-			bool rv = _FilterRecursive(name, 0, filter, 0, false);
-			return rv;
+			return _FilterRecursive(name, 0, filter, 0, false);
 		}
 		/// <summary>
 		/// Returns the path with a leading backslash, slashes turned into backslashes and repeated
