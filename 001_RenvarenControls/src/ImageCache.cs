@@ -11,7 +11,7 @@ using System.Windows.Forms;
 		/// Maps each ImageList to a Hashtable of index to Image; entries are created on first read.
 		/// </summary>
 		private Hashtable m_htIls = null;
-		private static ImageCache m_gc = new ImageCache();
+		private static ImageCache s_globalCache = new ImageCache();
 		public ImageCache()
 		{
 			m_htIls = new Hashtable();
@@ -66,7 +66,7 @@ using System.Windows.Forms;
 		{
 			get
 			{
-				return m_gc;
+				return s_globalCache;
 			}
 		}
 	}

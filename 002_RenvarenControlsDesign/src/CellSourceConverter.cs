@@ -45,8 +45,7 @@ namespace Renvaren.Controls.Design
                         break;
                 }
 
-                PropertyDescriptorCollection pdc2 = new PropertyDescriptorCollection(new PropertyDescriptor[] {pdType, pdValue});
-                return pdc2;
+                return new PropertyDescriptorCollection(new PropertyDescriptor[] {pdType, pdValue});
             }
             return base.GetProperties(context, value, attributes);
         }
@@ -121,8 +120,7 @@ namespace Renvaren.Controls.Design
         {
             if (destinationType == typeof(string) && value is CellSource)
             {
-                CellSource row = (CellSource)value;
-                return row.ToString();
+                return value.ToString();
             }
             return base.ConvertTo (context, culture, value, destinationType);
         }

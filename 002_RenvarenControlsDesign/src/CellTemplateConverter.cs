@@ -19,9 +19,7 @@ namespace Renvaren.Controls.Design
         {
             if (value is Cell)
             {
-                Cell cell = (Cell)value;
-                PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(value, attributes);
-                return pdc;
+                return TypeDescriptor.GetProperties(value, attributes);
             }
             return base.GetProperties(context, value, attributes);
         }

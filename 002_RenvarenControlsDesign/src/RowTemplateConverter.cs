@@ -25,7 +25,6 @@ namespace Renvaren.Controls.Design
             // its properties are written as separate assignments afterwards.
             if (destinationType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor) && value is RowTemplate)
             {
-                RowTemplate row = (RowTemplate)value;
                 Type type = typeof(RowTemplate);
                 ConstructorInfo ci = type.GetConstructor(new Type[0]);
                 if (ci != null)
@@ -57,7 +56,6 @@ namespace Renvaren.Controls.Design
                 // Row makes this cast throw.
                 Row row = new Row((Row)value);
                 int index = row.TemplateIndex;
-                int selIndex = row.SelectedTemplateIndex;
                 object[] args;
                 // HeaderRow is tested before Row because a HeaderRow would also match the Row
                 // branch. Its constructor takes only the template index and the string data.

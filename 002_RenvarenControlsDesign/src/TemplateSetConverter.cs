@@ -19,7 +19,6 @@ namespace Renvaren.Controls.Design
             // so its contents are serialized as separate statements afterwards.
             if (destinationType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor) && value is TemplateSet)
             {
-                TemplateSet mail = (TemplateSet)value;
                 Type type = typeof(TemplateSet);
                 // If TemplateSet has no public parameterless constructor, the base conversion is
                 // used.

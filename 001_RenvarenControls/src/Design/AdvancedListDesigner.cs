@@ -95,8 +95,7 @@ namespace Renvaren.Controls.Design
 		/// </summary>
 		protected override bool GetHitTest(Point point)
 		{
-			Control control1 = this.Control.GetChildAtPoint(this.Control.PointToClient(point));
-			return control1 is System.Windows.Forms.ScrollBar;
+			return this.Control.GetChildAtPoint(this.Control.PointToClient(point)) is System.Windows.Forms.ScrollBar;
 		}
 
 		internal class DesignerException : Exception

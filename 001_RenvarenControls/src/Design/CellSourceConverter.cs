@@ -108,8 +108,7 @@ namespace Renvaren.Controls.Design
 		{
 			if (destinationType == typeof(string) && value is CellSource)
 			{
-				CellSource cs = (CellSource)value;
-				return cs.ToString();
+				return value.ToString();
 			}
 			return base.ConvertTo(context, culture, value, destinationType);
 		}

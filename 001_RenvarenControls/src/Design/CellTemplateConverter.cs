@@ -19,9 +19,7 @@ namespace Renvaren.Controls.Design
 		{
 			if (value is Cell)
 			{
-				Cell c = (Cell)value;
-				PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(value, attributes);
-				return pdc;
+				return TypeDescriptor.GetProperties(value, attributes);
 			}		
 			return base.GetProperties(context, value, attributes);
 		}
@@ -37,7 +35,6 @@ namespace Renvaren.Controls.Design
 		{
 			if (destinationType == typeof(InstanceDescriptor) && value is Cell)
 			{
-				Cell c = (Cell)value;
 				Type t = value.GetType();
 				// The runtime type is used, so a subclass such as TextCell gets its own
 				// constructor; a type without a public parameterless constructor falls back to the

@@ -10,7 +10,7 @@ namespace Renvaren.Controls.Design
 	/// </summary>
 	internal class CommandConverter : ExpandableObjectConverter
 	{
-		internal CommandConverter() : base() { ; }
+		internal CommandConverter() : base() { }
 
 		public override bool GetStandardValuesSupported(ITypeDescriptorContext context) 
 		{

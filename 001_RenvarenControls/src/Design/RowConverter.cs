@@ -28,7 +28,6 @@ namespace Renvaren.Controls.Design
 				// cast throws before any type check.
 				Row c = new Row((Row)value);
 				int ti = c.TemplateIndex;
-				int sti = c.SelectedTemplateIndex;
 				// HeaderRow is tested first because it is also a Row; its constructor takes only
 				// the template index.
 				if (value is HeaderRow)

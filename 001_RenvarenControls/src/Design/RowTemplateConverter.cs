@@ -23,7 +23,6 @@ namespace Renvaren.Controls.Design
 		{
 			if (destinationType == typeof(InstanceDescriptor) && value is RowTemplate)
 			{
-				RowTemplate c = (RowTemplate)value;
 				// Uses the declared RowTemplate type, so a derived instance is also generated as a
 				// plain RowTemplate.
 				Type t = typeof(RowTemplate);

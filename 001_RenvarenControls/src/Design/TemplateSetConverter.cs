@@ -22,7 +22,6 @@ namespace Renvaren.Controls.Design
 		{
 			if (destinationType == typeof(InstanceDescriptor) && value is TemplateSet)
 			{
-				TemplateSet ts = (TemplateSet)value;
 				Type t = value.GetType();
 				ConstructorInfo ctor = t.GetConstructor(new Type[] { });
 
